@@ -217,10 +217,11 @@ namespace Obravel.Bundles.DAL.Tests
         }
 
         [Fact]
-        public void EmptyTablesGiveReleaseZero()
+        public void EmptyTablesGiveNoItemAndReleaseZero()
         {
             using (var context = new BundleItemContext())
             {
+                Assert.Null(BundleItemService.FindLast(context, 1, "a"));
                 Assert.Equal(0, BundleItemService.LastVersion(context));
                 Assert.Equal(0, BundleVersionService.GetVersion(context));
             }
