@@ -21,7 +21,7 @@ namespace Npgsql.EF6
             {
                 case CreateTableOperation table:
                     return $"CREATE SCHEMA IF NOT EXISTS {SqlGenerator.Quote(table.Name.Split('.')[0])}; CREATE TABLE {Name(table.Name)} ("
-                        + string.Join(", ", table.Columns.Select(c => SqlGenerator.Quote(c.Name) + " " + (c.StoreType ?? NpgsqlServices.Manifest.GetStoreType(c.TypeUsage).EdmType.Name) + (c.IsNullable == false ? " NOT NULL" : "")))
+                        + string.Join(", ", table.Columns.Select(c => SqlGenerator.Quote(c.Name) + " " + (c.StoreType ?? SqlGenerator.StoreType(c.TypeUsage)) + (c.IsNullable == false ? " NOT NULL" : "")))
                         + $", PRIMARY KEY ({Columns(table.PrimaryKey.Columns)}))";
                 case AddForeignKeyOperation key:
                     return $"ALTER TABLE {Name(key.DependentTable)} ADD CONSTRAINT {SqlGenerator.Quote(key.Name)} FOREIGN KEY ({Columns(key.DependentColumns)}) REFERENCES {Name(key.PrincipalTable)} ({Columns(key.PrincipalColumns)})"

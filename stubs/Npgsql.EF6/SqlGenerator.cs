@@ -111,7 +111,7 @@ namespace Npgsql.EF6
             throw new NotSupportedException(e.ExpressionKind.ToString());
         }
 
-        private static string StoreType(TypeUsage type)
+        public static string StoreType(TypeUsage type)
         {
             return NpgsqlServices.Manifest.GetStoreType(type).EdmType.Name;
         }
