@@ -23,11 +23,10 @@ namespace Obravel.Bundles.DAL.Service
 
         public static BundleItem UpdateOrCreate(BundleItemContext context, byte platformName, string name, string crc, string manifest, string filePath, BundleVersion bundleVersion)
         {
-            var bundleItem = BundleItemService.FindLast(context, platformName, name);
+            var bundleItem = FindLast(context, platformName, name);
             if (bundleItem == null)
             {
-                var item = Create(context, platformName, name, crc, manifest, filePath, bundleVersion);
-                return item;
+                return Create(context, platformName, name, crc, manifest, filePath, bundleVersion);
             }
             // Same checksum as the newest stored entry means nothing changed, so no row is added
             // and null is returned.
@@ -42,23 +41,20 @@ namespace Obravel.Bundles.DAL.Service
         {
             // Highest release number wins; null when the asset has never been stored on this
             // platform.
-            var items = Query(context, platformName, name).OrderByDescending(x => x.Version).FirstOrDefault();
-            return items;
+            return Query(context, platformName, name).OrderByDescending(x => x.Version).FirstOrDefault();
         }
 
         public static BundleItem Create(BundleItemContext context, byte platformName, string name, string crc, string manifest, string filePath, BundleVersion bundleVersion)
         {
             var entity = new BundleItem(platformName, name, crc, manifest, filePath, bundleVersion);
             // Only added to the context; nothing is written until the caller saves.
-            var bundleEntity = context.BundleItems.Add(entity);
-            return bundleEntity;
+            return context.BundleItems.Add(entity);
         }
 
         public static int LastVersion(BundleItemContext context)
         {
             // Highest release among items; zero when there are none.
-            var idBundle = Query(context).OrderByDescending(x => x.Version).Select(x => x.Version).FirstOrDefault();
-            return idBundle;
+            return Query(context).OrderByDescending(x => x.Version).Select(x => x.Version).FirstOrDefault();
         }        
     }
 }

@@ -24,8 +24,7 @@ namespace Obravel.Bundles.DAL.Service
         public static BundleVersion Create(BundleItemContext entity, Guid userId, string reason)
         {
             var versionEntity = new BundleVersion(userId, reason);  
-            var bundleVersionEntity = entity.BundleVersions.Add(versionEntity);
-            return bundleVersionEntity;
+            return entity.BundleVersions.Add(versionEntity);
         }
 
         public static IQueryable<BundleVersion> Query(BundleItemContext context, Guid? userId = null, int? created = null, string reason = null)
@@ -54,8 +53,7 @@ namespace Obravel.Bundles.DAL.Service
         public static int GetVersion(BundleItemContext context)
         {
             // Zero when no release exists yet.
-            var versionLastId = context.BundleVersions.OrderByDescending(x => x.Id).Select(x => x.Id).FirstOrDefault();
-            return versionLastId;
+            return context.BundleVersions.OrderByDescending(x => x.Id).Select(x => x.Id).FirstOrDefault();
         }
 
         public static int GetVersion()
