@@ -7,7 +7,7 @@ namespace Obravel.Bundles.DAL.Service
 {
     public static class BundleVersionService
     {
-        private static readonly Object LockVersion = new object();
+        private static readonly object LockVersion = new object();
         private static int _version;
         /// <summary>
         /// Time of the last refresh, in CustomDate units; starts at zero, so the first call always
@@ -40,7 +40,7 @@ namespace Obravel.Bundles.DAL.Service
             return query;
         }
 
-        public static Boolean Any(BundleItemContext context, int bundleVersionId)
+        public static bool Any(BundleItemContext context, int bundleVersionId)
         {
             return context.BundleVersions.Any(x => x.Id == bundleVersionId);
         }
