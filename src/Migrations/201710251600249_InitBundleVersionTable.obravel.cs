@@ -12,7 +12,7 @@ namespace Obravel.Bundles.DAL.Migrations
         {
             // Queued Sql runs after Up returns, so this delete follows the MAX query below.
             Sql("DELETE FROM dbo.\"BundleItems\" WHERE \"Version\"= 0;");
-            object maxora = null;
+            object maxVersion = null;
             try
             {
                 using (var conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["BundleEntities"].ConnectionString))
@@ -24,7 +24,7 @@ namespace Obravel.Bundles.DAL.Migrations
                         cmd.CommandText = "SELECT MAX(\"Version\") FROM dbo.\"BundleItems\"";
 
                         // DBNull when the table is empty.
-                        maxora = cmd.ExecuteScalar();
+                        maxVersion = cmd.ExecuteScalar();
                     }
                     conn.Close();
                 }
@@ -33,18 +33,18 @@ namespace Obravel.Bundles.DAL.Migrations
             catch
             {
                 // Any failure, such as a missing connection string, means no versions are created.
-                maxora = null;
+                maxVersion = null;
             }
-            if (maxora == null || maxora is DBNull)
+            if (maxVersion == null || maxVersion is DBNull)
             {
                 return;
             }
-            int max = Convert.ToInt32(maxora);
+            int max = Convert.ToInt32(maxVersion);
             int date = CustomDate.Now;
             // One row per number from 1 to max; max 3 inserts three rows.
             for (int i = 1; i <= max; i++)
             {
-                this.Sql($"Insert into dbo.\"BundleVersions\"(\"UserId\", \"Created\",\"Reason\") values ('{Guid.Empty}', {date},'');");
+                Sql($"Insert into dbo.\"BundleVersions\"(\"UserId\", \"Created\",\"Reason\") values ('{Guid.Empty}', {date},'');");
             }
         }
         
